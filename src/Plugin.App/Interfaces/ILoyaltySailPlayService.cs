@@ -1,0 +1,15 @@
+using Clients.SailPlay.Models;
+using Plugin.App.Services.SailPlay;
+using Resto.Front.Api.Data.Orders;
+
+namespace Plugin.App.Interfaces
+{
+    /// <summary> Промокоды и покупки в SailPlay. </summary>
+    public interface ILoyaltySailPlayService
+    {
+        LoyaltySailPlayService.PromocodeStatus CheckPromocode(string promocode, UserData userData);
+
+        /// <summary> Отправить закрытый заказ покупкой в SailPlay; null, если покупка не создана. </summary>
+        Response SendOrder(IOrder order);
+    }
+}

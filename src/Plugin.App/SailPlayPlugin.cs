@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Autofac;
+using Clients.SailPlay;
+using Clients.SailPlay.Interfaces;
+using LazyCache;
+using Plugin.App.Interfaces;
+using Plugin.App.Models.Configs;
+using Plugin.App.Services;
+using Plugin.App.Services.SailPlay;
+using Plugin.Sdk.Attributes;
+using Plugin.Sdk.Interfaces;
+using Plugin.Sdk.Services;
+using Plugin.Sdk.Wpf;
+using Resto.Front.Api;
+using Serilog;
+
+namespace Plugin.App
+{
+    /// <summary>
+    /// Плагин SailPlay: iikoFront создаёт его при запуске и освобождает при остановке.
+    /// </summary>
+    public sealed class SailPlayPlugin : IFrontPlugin
+    {
+        private readonly IContainer _container;
+
+        public SailPlayPlugin()
+        {
+            _container = BuildContainer();
+            PluginContext.Container = _container;
+
+            var logger = _container.Resolve<ILogger>();
+            foreach (var type in PluginTypes().Where(type => type.IsDefined(typeof(PrecreationAttribute), false)))
+                _container.Resolve(type);
+
+            var operations = FrontServices.Operations;
+            operations.AddButtonToOrderEditScreen("SailPlay", (viewManager, operationService, order) =>
+                _container.Resolve<IViewService>().ShowActionChoiceDialog(viewManager, operationService, order));
+            operations.AddButtonToPluginsMenu("SailPlay", viewManager =>
+                _container.Resolve<IViewService>().ShowSailPlayConfigurator(viewManager));
+
+            try
+            {
+                _container.Resolve<ISailPlayBasketService>().SendNomenclature();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, ex.Message);
+            }
+            logger.Information("SailPlay plug-in {Version} started", GeneralConstantsService.Version);
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            PluginContext.Container = null;
+        }
+
+        private static IContainer BuildContainer()
+        {
+            var builder = new ContainerBuilder();
+            var types = PluginTypes();
+
+            builder.RegisterTypes(types.Where(type => !type.Namespace.StartsWith("Plugin.App.Wpf")).ToArray())
+                .AsSelf().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterTypes(types.Where(type => type.Namespace.StartsWith("Plugin.App.Wpf")).ToArray())
+                .AsSelf().AsImplementedInterfaces().InstancePerDependency();
+            builder.Register(context => context.Resolve<SailPlayPluginConfigurationService>())
+                .As<BaseConfigurationService<SailPlayPluginConfig>>();
+
+            builder.RegisterInstance(FrontServices.Operations).ExternallyOwned();
+            builder.RegisterInstance(FrontServices.Notifications).ExternallyOwned();
+            builder.RegisterInstance(FrontServices.Integration).ExternallyOwned();
+            builder.RegisterType<BasketClient>().As<IBasketClient>().SingleInstance();
+            builder.RegisterType<UsersClient>().As<IUsersClient>().SingleInstance();
+            builder.RegisterType<PurchasesClient>().As<IPurchasesClient>().SingleInstance();
+            builder.RegisterInstance(new CachingService()).As<IAppCache>();
+            builder.RegisterInstance(new LoggerConfiguration()
+                .WriteTo.File(Path.Combine(FrontServices.Integration.ConfigurationFolder, "logs", "sailplay-.log"), rollingInterval: RollingInterval.Day)
+                .CreateLogger()).As<ILogger>();
+            builder.Register(context => context.Resolve<IOperationService>()
+                .AuthenticateByPin(context.Resolve<IGeneralConstantsService>().IikoUserPin)).SingleInstance();
+
+            return builder.Build();
+        }
+
+        /// <summary>
+        /// Классы плагина, которые загружаются: представления WPF не загружаются там, где WPF нет.
+        /// </summary>
+        private static Type[] PluginTypes()
+        {
+            Type[] types;
+            try
+            {
+                types = typeof(SailPlayPlugin).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(type => type != null).ToArray();
+            }
+            return types.Where(type => type.IsClass && !type.IsAbstract && type.Namespace != null
+                                       && type.Namespace.StartsWith("Plugin.App.")
+                                       && !type.Namespace.StartsWith("Plugin.App.Models")
+                                       && !type.IsDefined(typeof(CompilerGeneratedAttribute), false)
+                                       && !type.IsNested)
+                .ToArray();
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.Linq;
+using Plugin.App.Interfaces;
+using Resto.Front.Api;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Payments;
+
+namespace Plugin.App.Services.SailPlay
+{
+    /// <inheritdoc />
+    public sealed class OrderPaymentService : IOrderPaymentService
+    {
+        /// <summary> Тип оплаты iikoFront для списания баллов SailPlay. </summary>
+        public const string PointPaymentTypeName = "SailPlay баллы";
+        /// <summary> Тип оплаты iikoFront для скидки SailPlay. </summary>
+        public const string DiscountPaymentTypeName = "SailPlay скидка";
+
+        private readonly IOperationService _operationService;
+
+        public OrderPaymentService(IOperationService operationService)
+        {
+            _operationService = operationService;
+        }
+
+        /// <inheritdoc />
+        public IPaymentType GetPointPaymentType() => GetPaymentType(PointPaymentTypeName);
+
+        /// <inheritdoc />
+        public IPaymentType GetDiscountPaymentType() => GetPaymentType(DiscountPaymentTypeName);
+
+        /// <inheritdoc />
+        public decimal GetPointsCount(IOrder order) => GetSum(order, GetPointPaymentType());
+
+        /// <inheritdoc />
+        public decimal GetDiscountCount(IOrder order) => GetSum(order, GetDiscountPaymentType());
+
+        private IPaymentType GetPaymentType(string name)
+            => _operationService.GetPaymentTypes().FirstOrDefault(type => type.Name == name);
+
+        private static decimal GetSum(IOrder order, IPaymentType paymentType)
+            => paymentType == null ? 0 : order.Payments.Where(payment => payment.Type.Id == paymentType.Id).Sum(payment => payment.Sum);
+    }
+}

@@ -1,0 +1,28 @@
+using Clients.SailPlay.Enums;
+using Clients.SailPlay.Interfaces;
+using Clients.SailPlay.Models;
+using Plugin.App.Interfaces;
+
+namespace Plugin.App.Services.SailPlay
+{
+    /// <inheritdoc />
+    public sealed class SailPlayUserService : ISailPlayUserService
+    {
+        private readonly IUsersClient _usersClient;
+
+        public SailPlayUserService(IUsersClient usersClient)
+        {
+            _usersClient = usersClient;
+        }
+
+        /// <inheritdoc />
+        public UserData GetUserData(string cardNumber) => _usersClient.GetUserByCard(cardNumber);
+
+        /// <inheritdoc />
+        public UserData GetUserDataByPhone(string phone) => _usersClient.GetUserByPhone(phone);
+
+        /// <inheritdoc />
+        public Response UpdateUserDataByPhone(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender)
+            => _usersClient.UpdateUser(phone, birthDate, lastName, firstName, middleName, gender);
+    }
+}

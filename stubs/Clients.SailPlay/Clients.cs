@@ -1,0 +1,117 @@
+// Stand-in for the SailPlay client library (Clients.SailPlay): the clients, answering from the in-memory SailPlay.
+using System.Linq;
+using Clients.SailPlay.Base;
+using Clients.SailPlay.Enums;
+using Clients.SailPlay.Models;
+
+namespace Clients.SailPlay.Interfaces
+{
+    public interface IBasketClient
+    {
+        Response AddCategory(string name, string number, string parentNumber);
+        Response AddProduct(string name, string number, string parentNumber);
+        Response EditProduct(string name, string number, string parentNumber);
+    }
+
+    public interface IUsersClient
+    {
+        UserData GetUserByPhone(string phone);
+        UserData GetUserByCard(string card);
+        Response UpdateUser(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender);
+    }
+
+    public interface IPurchasesClient
+    {
+        Response CheckPromoCode(string code);
+        Response NewPurchase(Purchase purchase);
+    }
+}
+
+namespace Clients.SailPlay
+{
+    using Clients.SailPlay.Interfaces;
+
+    public sealed class BasketClient : BaseClient, IBasketClient
+    {
+        public Response AddCategory(string name, string number, string parentNumber)
+        {
+            lock (Server) Server.Categories[number] = (name, parentNumber);
+            return Ok();
+        }
+
+        public Response AddProduct(string name, string number, string parentNumber)
+        {
+            lock (Server)
+            {
+                if (Server.Products.ContainsKey(number))
+                    return Error($"product {number} already exist");
+                Server.Products[number] = (name, parentNumber);
+                return Ok();
+            }
+        }
+
+        public Response EditProduct(string name, string number, string parentNumber)
+        {
+            lock (Server)
+            {
+                if (!Server.Products.ContainsKey(number))
+                    return Error($"product {number} not found");
+                Server.Products[number] = (name, parentNumber);
+                return Ok();
+            }
+        }
+    }
+
+    public sealed class UsersClient : BaseClient, IUsersClient
+    {
+        public UserData GetUserByPhone(string phone) => Copy(Server.FindUser(phone, null));
+
+        public UserData GetUserByCard(string card) => Copy(Server.FindUser(null, card));
+
+        public Response UpdateUser(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender)
+        {
+            var user = Server.FindUser(phone, null);
+            if (user == null)
+                return Error("user not found");
+            user.BirthDate = birthDate;
+            user.LastName = lastName;
+            user.FirstName = firstName;
+            user.MiddleName = middleName;
+            user.Gender = gender;
+            return Ok();
+        }
+
+        private static UserData Copy(UserData user) => user == null
+            ? new UserData { Status = ResponceUserDataStatus.Error }
+            : user.Copy();
+    }
+
+    public sealed class PurchasesClient : BaseClient, IPurchasesClient
+    {
+        public Response CheckPromoCode(string code)
+        {
+            if (code == null || !Server.PromoCodes.TryGetValue(code, out var usesLeft))
+                return Error("promocode not found");
+            return usesLeft > 0 ? Ok() : Error("promocode not available");
+        }
+
+        public Response NewPurchase(Purchase purchase)
+        {
+            lock (Server)
+            {
+                var user = Server.FindUser(purchase.Phone, purchase.OriginUserId);
+                if (user == null)
+                    return Error("user not found");
+                if (purchase.PointsSpent > user.Points)
+                    return Error("not enough points");
+                var paid = purchase.Items.Sum(item => item.Price * item.Quantity) - purchase.PointsSpent;
+                purchase.PointsAdded = decimal.Floor(paid * Server.PointsPercent / 100);
+                user.Points += purchase.PointsAdded - purchase.PointsSpent;
+                foreach (var code in purchase.PromoCodes.Where(code => Server.PromoCodes.TryGetValue(code, out var usesLeft) && usesLeft > 0))
+                    Server.PromoCodes[code]--;
+                Server.Purchases.Add(purchase);
+                return Ok($"purchase {purchase.OrderId}: {purchase.PointsAdded} points added, {purchase.PointsSpent} spent");
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+// Stand-in for the SailPlay service itself, kept in memory: guests, promo codes, purchases and the product basket.
+// The example or a test puts in the state that a run needs.
+using System.Collections.Generic;
+using System.Linq;
+using Clients.SailPlay.Models;
+
+namespace Clients.SailPlay.Base
+{
+    public sealed class SailPlayServer
+    {
+        /// <summary> The SailPlay that the clients talk to. </summary>
+        public static SailPlayServer Current { get; set; } = new SailPlayServer();
+
+        /// <summary> Points that a purchase adds, in percent of the sum paid in money. </summary>
+        public decimal PointsPercent { get; set; } = 10;
+        public List<UserData> Users { get; } = new List<UserData>();
+        /// <summary> Promo codes with the number of purchases that may still use them. </summary>
+        public Dictionary<string, int> PromoCodes { get; } = new Dictionary<string, int>();
+        public List<Purchase> Purchases { get; } = new List<Purchase>();
+        /// <summary> Basket categories and products by number: (name, parent number). </summary>
+        public Dictionary<string, (string Name, string ParentNumber)> Categories { get; } = new Dictionary<string, (string, string)>();
+        public Dictionary<string, (string Name, string ParentNumber)> Products { get; } = new Dictionary<string, (string, string)>();
+
+        public UserData AddUser(string phone, string card, string firstName, decimal points = 0)
+        {
+            var user = new UserData { Status = ResponceUserDataStatus.Success, Phone = phone, OriginUserId = card, FirstName = firstName, Points = points };
+            Users.Add(user);
+            return user;
+        }
+
+        internal UserData FindUser(string phone, string card)
+            => Users.FirstOrDefault(user => (phone != null && user.Phone == phone) || (card != null && user.OriginUserId == card));
+    }
+
+    /// <summary> What every client shares: the SailPlay it talks to and its answers. </summary>
+    public abstract class BaseClient
+    {
+        protected SailPlayServer Server => SailPlayServer.Current;
+
+        protected static Response Ok(string content = "ok") => new Response { Status = Enums.ResponceStatus.OK, Content = content };
+
+        protected static Response Error(string content) => new Response { Status = Enums.ResponceStatus.Error, Content = content };
+    }
+}
