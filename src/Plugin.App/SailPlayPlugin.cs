@@ -11,12 +11,17 @@ using Plugin.App.Interfaces;
 using Plugin.App.Models.Configs;
 using Plugin.App.Services;
 using Plugin.App.Services.SailPlay;
+using Plugin.App.Wpf.Helpers;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf;
+using Plugin.Sdk.Wpf.Interfaces;
+using Plugin.Sdk.Wpf.Services;
+using ReactiveUI;
 using Resto.Front.Api;
 using Serilog;
+using Splat;
 
 namespace Plugin.App
 {
@@ -35,6 +40,12 @@ namespace Plugin.App
             var logger = _container.Resolve<ILogger>();
             foreach (var type in PluginTypes().Where(type => type.IsDefined(typeof(PrecreationAttribute), false)))
                 _container.Resolve(type);
+
+            // ReactiveUI registers its defaults first, the plug-in's own after them.
+            _ = RxApp.TaskpoolScheduler;
+            new ReactiveUI.Wpf.Registrations().Register((factory, type) => Locator.CurrentMutable.Register(factory, type));
+            Locator.CurrentMutable.RegisterConstant(new ContainerViewLocator(), typeof(IViewLocator));
+            Locator.CurrentMutable.Register(() => _container.Resolve<SimpleResourceService>(), typeof(ResourceService));
 
             var operations = FrontServices.Operations;
             operations.AddButtonToOrderEditScreen("SailPlay", (viewManager, operationService, order) =>
@@ -74,6 +85,8 @@ namespace Plugin.App
             builder.RegisterInstance(FrontServices.Operations).ExternallyOwned();
             builder.RegisterInstance(FrontServices.Notifications).ExternallyOwned();
             builder.RegisterInstance(FrontServices.Integration).ExternallyOwned();
+            builder.RegisterType<DialogNotifyService>().AsSelf().As<IDialogNotifyService>().SingleInstance();
+            builder.RegisterType<DialogService>().As<IDialogService>().SingleInstance();
             builder.RegisterType<BasketClient>().As<IBasketClient>().SingleInstance();
             builder.RegisterType<UsersClient>().As<IUsersClient>().SingleInstance();
             builder.RegisterType<PurchasesClient>().As<IPurchasesClient>().SingleInstance();

@@ -25,6 +25,8 @@ namespace Resto.Front.Api
     public interface IOperationService
     {
         ICredentials AuthenticateByPin(string pin);
+        /// <summary> The country's telephone code of the restaurant, such as "+7". </summary>
+        string GetHostCountryPhoneCode();
         void AddButtonToOrderEditScreen(string caption, Action<IViewManager, IOperationService, IOrder> callback);
         void AddButtonToPluginsMenu(string caption, Action<IViewManager> callback);
 
@@ -113,5 +115,7 @@ namespace Resto.Front.Api.UI
     public interface IViewManager
     {
         void ChangeProgressBarMessage(string message);
+        /// <summary> Shows the front's on-screen keyboard; what the user typed, null when cancelled. </summary>
+        string ShowKeyboard(string title, string text);
     }
 }

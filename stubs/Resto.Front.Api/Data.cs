@@ -153,6 +153,7 @@ namespace Resto.Front.Api.Data.Security
     {
         Guid Id { get; }
         string Name { get; }
+        bool IsAdmin { get; }
     }
 }
 

@@ -39,6 +39,9 @@ namespace Resto.Front.Api
         /// <summary> Messages shown to the cashier: "error: ...", "warning: ...", "notification: ...". </summary>
         public List<string> Messages { get; } = new List<string>();
         public List<string> ProgressMessages { get; } = new List<string>();
+        /// <summary> What the user types on the on-screen keyboard, answer by answer. </summary>
+        public Queue<string> KeyboardInput { get; } = new Queue<string>();
+        public string CountryPhoneCode { get; set; } = "+7";
         public IObservable<IProduct> ProductChanged => _productChanged;
 
         /// <summary> Loads a plug-in as iikoFront does: hands it the front's services and creates it. </summary>
@@ -134,6 +137,8 @@ namespace Resto.Front.Api
             return new Credentials { User = user };
         }
 
+        public string GetHostCountryPhoneCode() => CountryPhoneCode;
+
         public void AddButtonToOrderEditScreen(string caption, Action<IViewManager, IOperationService, IOrder> callback)
             => Buttons.Add(new ButtonInfo { Screen = "order", Caption = caption, Press = order => callback(this, this, order) });
 
@@ -221,6 +226,8 @@ namespace Resto.Front.Api
         // IViewManager
 
         public void ChangeProgressBarMessage(string message) => ProgressMessages.Add(message);
+
+        public string ShowKeyboard(string title, string text) => KeyboardInput.Count > 0 ? KeyboardInput.Dequeue() : null;
 
         private Order OpenOrder(IOrder order)
         {

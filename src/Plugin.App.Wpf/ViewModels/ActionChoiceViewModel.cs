@@ -208,7 +208,7 @@ namespace Plugin.App.Wpf.ViewModels
                             userData = _sailPlayUserService.GetUserData(ScanValue);
                         }
 
-                        if ((userData?.Status.Equals(ResponceStatus.Error) != false) && _validateService.Phone(ScanValue))
+                        if ((userData?.Status.Equals(ResponceUserDataStatus.Error) != false) && _validateService.Phone(ScanValue))
                         {
                             _viewManager.ChangeProgressBarMessage("Получение информации о пользователе через номер телефона.");
                             userData = _sailPlayUserService.GetUserDataByPhone(ScanValue);
@@ -216,7 +216,7 @@ namespace Plugin.App.Wpf.ViewModels
 
                         LoyaltySailPlayService.PromocodeStatus promocodeStatus = _loyaltySailPlayService.CheckPromocode(ScanValue, null);
                         
-                        if (userData != null && userData.Status.Equals(ResponceStatus.Ok))
+                        if (userData != null && userData.Status.Equals(ResponceUserDataStatus.Success))
                         {
                             _orderUserService.AddUser(_order, userData, _operationService);
 
