@@ -3,7 +3,11 @@ using System.Linq;
 using Plugin.App.Interfaces;
 using Plugin.App.Models.Configs;
 using Plugin.App.Services.SailPlay;
+using Plugin.App.Wpf.Helpers;
 using Plugin.Sdk.Services;
+using Plugin.Sdk.Wpf.Interfaces;
+using ReactiveUI;
+using Splat;
 using Xunit;
 
 namespace Plugin.App.Tests
@@ -18,6 +22,8 @@ namespace Plugin.App.Tests
             Assert.Equal(("Латте", "110"), SailPlay.Products["111"]);
             Assert.Equal(("Хлеб", null), SailPlay.Products["900"]);
             Assert.Equal(new[] { "101", "111", "900" }, SailPlay.Products.Keys.OrderBy(number => number));
+            Assert.IsType<ContainerViewLocator>(Locator.Current.GetService<IViewLocator>());
+            Assert.NotNull(Resolve<IDialogService>());
         }
 
         [Fact]
