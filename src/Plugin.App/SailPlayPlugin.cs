@@ -7,6 +7,8 @@ using Autofac;
 using Clients.SailPlay;
 using Clients.SailPlay.Interfaces;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Plugin.App.Interfaces;
 using Plugin.App.Models.Configs;
 using Plugin.App.Services;
@@ -90,7 +92,7 @@ namespace Plugin.App
             builder.RegisterType<BasketClient>().As<IBasketClient>().SingleInstance();
             builder.RegisterType<UsersClient>().As<IUsersClient>().SingleInstance();
             builder.RegisterType<PurchasesClient>().As<IPurchasesClient>().SingleInstance();
-            builder.RegisterInstance(new CachingService()).As<IAppCache>();
+            builder.RegisterInstance(new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())))).As<IAppCache>();
             builder.RegisterInstance(new LoggerConfiguration()
                 .WriteTo.File(Path.Combine(FrontServices.Integration.ConfigurationFolder, "logs", "sailplay-.log"), rollingInterval: RollingInterval.Day)
                 .CreateLogger()).As<ILogger>();
@@ -114,12 +116,27 @@ namespace Plugin.App
             {
                 types = ex.Types.Where(type => type != null).ToArray();
             }
-            return types.Where(type => type.IsClass && !type.IsAbstract && type.Namespace != null
+            return types.Where(type => type.IsClass && !type.IsAbstract && type.Namespace != null && Loads(type)
                                        && type.Namespace.StartsWith("Plugin.App.")
                                        && !type.Namespace.StartsWith("Plugin.App.Models")
                                        && !type.IsDefined(typeof(CompilerGeneratedAttribute), false)
                                        && !type.IsNested)
                 .ToArray();
+        }
+
+        /// <summary>
+        /// Классы с полями типов WPF не загружаются там, где WPF нет.
+        /// </summary>
+        private static bool Loads(Type type)
+        {
+            try
+            {
+                return type.GetInterfaces().All(service => service.IsAssignableFrom(type));
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for the SailPlay client library (Clients.SailPlay): the clients, answering from the in-memory SailPlay.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Clients.SailPlay.Base;
 using Clients.SailPlay.Enums;
@@ -24,6 +26,8 @@ namespace Clients.SailPlay.Interfaces
     {
         Response CheckPromoCode(string code);
         Response NewPurchase(Purchase purchase);
+        List<Purchase> GetPurchases(string phone, string card);
+        List<PointsOperation> GetPointsHistory(string phone, string card);
     }
 }
 
@@ -105,6 +109,7 @@ namespace Clients.SailPlay
                 if (purchase.PointsSpent > user.Points)
                     return Error("not enough points");
                 var paid = purchase.Items.Sum(item => item.Price * item.Quantity) - purchase.PointsSpent;
+                purchase.Date = DateTime.Now;
                 purchase.PointsAdded = decimal.Floor(paid * Server.PointsPercent / 100);
                 user.Points += purchase.PointsAdded - purchase.PointsSpent;
                 foreach (var code in purchase.PromoCodes.Where(code => Server.PromoCodes.TryGetValue(code, out var usesLeft) && usesLeft > 0))
@@ -113,5 +118,19 @@ namespace Clients.SailPlay
                 return Ok($"purchase {purchase.OrderId}: {purchase.PointsAdded} points added, {purchase.PointsSpent} spent");
             }
         }
+
+        public List<Purchase> GetPurchases(string phone, string card)
+        {
+            var user = Server.FindUser(phone, card);
+            lock (Server)
+                return Server.Purchases.Where(purchase => user != null && Server.FindUser(purchase.Phone, purchase.OriginUserId) == user).ToList();
+        }
+
+        public List<PointsOperation> GetPointsHistory(string phone, string card)
+            => GetPurchases(phone, card)
+                .SelectMany(purchase => new[] { -purchase.PointsSpent, purchase.PointsAdded }
+                    .Where(points => points != 0)
+                    .Select(points => new PointsOperation { Date = purchase.Date, Points = points, OrderId = purchase.OrderId }))
+                .ToList();
     }
 }

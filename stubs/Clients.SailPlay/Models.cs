@@ -1,4 +1,5 @@
 // Stand-in for the SailPlay client library (Clients.SailPlay): the models and enums of its answers.
+using System;
 using System.Collections.Generic;
 using Clients.SailPlay.Enums;
 
@@ -43,6 +44,12 @@ namespace Clients.SailPlay.Models
         public string BirthDate { get; set; }
         public Gender? Gender { get; set; }
         public decimal Points { get; set; }
+        public List<string> Tags { get; set; } = new List<string>();
+        /// <summary> Products offered to the guest: their numbers or ids. </summary>
+        public List<string> Offers { get; set; } = new List<string>();
+        /// <summary> The guest's status and what it gives. </summary>
+        public string Level { get; set; }
+        public List<string> Privileges { get; set; } = new List<string>();
 
         internal UserData Copy() => (UserData)MemberwiseClone();
     }
@@ -57,6 +64,7 @@ namespace Clients.SailPlay.Models
     /// <summary> A purchase: asked by the plug-in, recorded by SailPlay with the points it added. </summary>
     public class Purchase
     {
+        public DateTime Date { get; set; }
         public string OrderId { get; set; }
         public string Phone { get; set; }
         public string OriginUserId { get; set; }
@@ -65,5 +73,13 @@ namespace Clients.SailPlay.Models
         public decimal PointsSpent { get; set; }
         public decimal PointsAdded { get; set; }
         public object Attributes { get; set; }
+    }
+
+    /// <summary> Points added to or spent from a guest's balance. </summary>
+    public class PointsOperation
+    {
+        public DateTime Date { get; set; }
+        public decimal Points { get; set; }
+        public string OrderId { get; set; }
     }
 }

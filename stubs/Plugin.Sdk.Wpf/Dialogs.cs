@@ -95,7 +95,7 @@ namespace Plugin.Sdk.Wpf.Services
         public IRoutableViewModel Navigate<T>(RoutingState router, params Parameter[] parameters) where T : IRoutableViewModel
         {
             var viewModel = PluginContext.Container.Resolve<T>(parameters);
-            router.Navigate.Execute(viewModel).Subscribe();
+            router.Navigate.Execute(viewModel);
             return viewModel;
         }
 

@@ -52,6 +52,7 @@ namespace Resto.Front.Api
         IReadOnlyList<IProduct> GetAllProducts();
         IProduct GetProductById(Guid id);
         IProduct TryGetProductById(Guid id);
+        IReadOnlyList<IGroupModifier> GetGroupModifiers(IProduct product);
         IReadOnlyList<IPaymentType> GetPaymentTypes();
 
         IEditSession CreateEditSession();

@@ -85,6 +85,9 @@ namespace Resto.Front.Api
             return product;
         }
 
+        public void AddGroupModifier(IProduct product, string name, params IProduct[] items)
+            => ((Product)product).Modifiers.Add(new GroupModifier { Name = name, Items = items });
+
         public void ChangeProduct(IProduct product, string name, string number)
         {
             var changed = (Product)product;
@@ -211,6 +214,8 @@ namespace Resto.Front.Api
 
         public IProduct TryGetProductById(Guid id) => _products.FirstOrDefault(product => product.Id == id);
 
+        public IReadOnlyList<IGroupModifier> GetGroupModifiers(IProduct product) => ((Product)GetProductById(product.Id)).Modifiers;
+
         public IReadOnlyList<IPaymentType> GetPaymentTypes() => _paymentTypes.ToList();
 
         public IEditSession CreateEditSession() => new EditSession();
@@ -335,7 +340,14 @@ namespace Resto.Front.Api
             public bool IsActive { get; set; }
             public decimal Price { get; set; }
             public ProductGroup Parent { get; set; }
+            public List<IGroupModifier> Modifiers { get; } = new List<IGroupModifier>();
             public IProductGroup TryGetParent() => Parent;
+        }
+
+        private sealed class GroupModifier : IGroupModifier
+        {
+            public string Name { get; set; }
+            public IReadOnlyList<IProduct> Items { get; set; }
         }
     }
 }

@@ -60,12 +60,12 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
-        public void PaymentCounts_AreWhatTheOrderHoldsOfPointsAndDiscount()
+        public void PointsWrittenIntoTheOrder_AreCountedWithTheOrdersOtherPointsPayments()
         {
             var payments = Resolve<IOrderPaymentService>();
             var order = Front.CreateOrder();
             Front.AddPayment(order, Points, 30);
-            Front.AddPayment(order, Points, 20);
+            payments.AddPoints(order, 20, Front);
             Front.AddPayment(order, Cash, 100);
 
             Assert.Equal(Points.Id, payments.GetPointPaymentType().Id);

@@ -1,7 +1,9 @@
+using System.Linq;
 using Clients.SailPlay.Enums;
 using Clients.SailPlay.Models;
 using Plugin.App.Interfaces;
 using Plugin.App.Services.SailPlay;
+using Plugin.App.Workers;
 using Xunit;
 
 namespace Plugin.App.Tests
@@ -31,6 +33,27 @@ namespace Plugin.App.Tests
 
             var guest = users.GetUserData("1234567890");
             Assert.Equal(("Мария", "Иванова", "Петровна", "1990-05-01", Gender.Female), (guest.FirstName, guest.LastName, guest.MiddleName, guest.BirthDate, guest.Gender));
+        }
+
+        [Fact]
+        public void GuestWithAPurchase_HistoryOffersAndStatus_OffersMissingFromTheCatalogueLeftOut()
+        {
+            var guest = SailPlay.AddUser("+79001112233", "1234567890", "Анна", points: 100);
+            guest.Offers.AddRange(new[] { "111", Water.Id.ToString(), "999" });
+            guest.Level = "Золото";
+            var order = OrderWithClient(null, "1234567890");
+            Front.AddItem(order, Latte, 2);
+            Front.AddPayment(order, Points, 100);
+            Front.CloseOrder(order);
+            Resolve<SendOrdersWorker>().Elapsed();
+
+            var userData = Resolve<IOrderUserService>().GetUserData(order);
+            var users = Resolve<ISailPlayUserService>();
+            Assert.Equal("Золото", userData.Level);
+            Assert.Equal(new[] { Latte, Water }, Resolve<ILoyaltySailPlayService>().GetOffers(userData));
+            Assert.Equal(order.Id.ToString(), users.GetPurchases(userData).Single().OrderId);
+            Assert.Equal(new[] { -100m, 40m }, users.GetPointsHistory(userData).Select(operation => operation.Points));
+            Assert.Empty(users.GetPurchases(SailPlay.AddUser("+79004445566", null, "Без покупок")));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Clients.SailPlay.Models;
 using Plugin.App.Services.SailPlay;
+using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
 
 namespace Plugin.App.Interfaces
@@ -11,5 +13,8 @@ namespace Plugin.App.Interfaces
 
         /// <summary> Отправить закрытый заказ покупкой в SailPlay; null, если покупка не создана. </summary>
         Response SendOrder(IOrder order);
+
+        /// <summary> Продукты iikoFront, которые SailPlay предлагает гостю. </summary>
+        IReadOnlyList<IProduct> GetOffers(UserData userData);
     }
 }

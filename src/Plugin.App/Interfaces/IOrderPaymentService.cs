@@ -1,3 +1,4 @@
+using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 
@@ -10,5 +11,8 @@ namespace Plugin.App.Interfaces
         IPaymentType GetDiscountPaymentType();
         decimal GetPointsCount(IOrder order);
         decimal GetDiscountCount(IOrder order);
+
+        /// <summary> Списать баллы в заказ оплатой типа баллов SailPlay. </summary>
+        void AddPoints(IOrder order, decimal points, IOperationService operationService);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Clients.SailPlay.Enums;
 using Clients.SailPlay.Models;
 
@@ -9,5 +10,7 @@ namespace Plugin.App.Interfaces
         UserData GetUserData(string cardNumber);
         UserData GetUserDataByPhone(string phone);
         Response UpdateUserDataByPhone(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender);
+        List<Purchase> GetPurchases(UserData userData);
+        List<PointsOperation> GetPointsHistory(UserData userData);
     }
 }

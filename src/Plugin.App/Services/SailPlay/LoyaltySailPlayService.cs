@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Clients.SailPlay.Enums;
 using Clients.SailPlay.Interfaces;
 using Clients.SailPlay.Models;
 using Plugin.App.Interfaces;
+using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
 using Serilog;
 
@@ -28,10 +30,13 @@ namespace Plugin.App.Services.SailPlay
         private readonly IOrderCouponService _couponService;
         private readonly IOrderPaymentService _paymentService;
         private readonly ISailPlayAttributesService _attributesService;
+        private readonly IProductService _productService;
 
         public LoyaltySailPlayService(ILogger logger, IPurchasesClient purchasesClient, IOrderUserService orderUserService,
-            IOrderCouponService couponService, IOrderPaymentService paymentService, ISailPlayAttributesService attributesService)
+            IOrderCouponService couponService, IOrderPaymentService paymentService, ISailPlayAttributesService attributesService,
+            IProductService productService)
         {
+            _productService = productService;
             _logger = logger;
             _purchasesClient = purchasesClient;
             _orderUserService = orderUserService;
@@ -89,5 +94,9 @@ namespace Plugin.App.Services.SailPlay
                 return null;
             }
         }
+
+        /// <inheritdoc />
+        public IReadOnlyList<IProduct> GetOffers(UserData userData)
+            => userData.Offers.Select(_productService.GetProductByIdentifier).Where(product => product != null).ToList();
     }
 }

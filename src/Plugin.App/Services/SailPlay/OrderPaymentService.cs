@@ -3,6 +3,7 @@ using Plugin.App.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Security;
 
 namespace Plugin.App.Services.SailPlay
 {
@@ -15,10 +16,12 @@ namespace Plugin.App.Services.SailPlay
         public const string DiscountPaymentTypeName = "SailPlay скидка";
 
         private readonly IOperationService _operationService;
+        private readonly ICredentials _credentials;
 
-        public OrderPaymentService(IOperationService operationService)
+        public OrderPaymentService(IOperationService operationService, ICredentials credentials)
         {
             _operationService = operationService;
+            _credentials = credentials;
         }
 
         /// <inheritdoc />
@@ -32,6 +35,14 @@ namespace Plugin.App.Services.SailPlay
 
         /// <inheritdoc />
         public decimal GetDiscountCount(IOrder order) => GetSum(order, GetDiscountPaymentType());
+
+        /// <inheritdoc />
+        public void AddPoints(IOrder order, decimal points, IOperationService operationService)
+        {
+            var editSession = operationService.CreateEditSession();
+            editSession.AddPaymentItem(points, GetPointPaymentType(), operationService.GetOrderById(order.Id));
+            operationService.SubmitChanges(_credentials, editSession);
+        }
 
         private IPaymentType GetPaymentType(string name)
             => _operationService.GetPaymentTypes().FirstOrDefault(type => type.Name == name);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Clients.SailPlay.Enums;
 using Clients.SailPlay.Interfaces;
 using Clients.SailPlay.Models;
@@ -9,10 +10,12 @@ namespace Plugin.App.Services.SailPlay
     public sealed class SailPlayUserService : ISailPlayUserService
     {
         private readonly IUsersClient _usersClient;
+        private readonly IPurchasesClient _purchasesClient;
 
-        public SailPlayUserService(IUsersClient usersClient)
+        public SailPlayUserService(IUsersClient usersClient, IPurchasesClient purchasesClient)
         {
             _usersClient = usersClient;
+            _purchasesClient = purchasesClient;
         }
 
         /// <inheritdoc />
@@ -24,5 +27,11 @@ namespace Plugin.App.Services.SailPlay
         /// <inheritdoc />
         public Response UpdateUserDataByPhone(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender)
             => _usersClient.UpdateUser(phone, birthDate, lastName, firstName, middleName, gender);
+
+        /// <inheritdoc />
+        public List<Purchase> GetPurchases(UserData userData) => _purchasesClient.GetPurchases(userData.Phone, userData.OriginUserId);
+
+        /// <inheritdoc />
+        public List<PointsOperation> GetPointsHistory(UserData userData) => _purchasesClient.GetPointsHistory(userData.Phone, userData.OriginUserId);
     }
 }
