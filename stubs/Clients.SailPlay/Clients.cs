@@ -20,6 +20,10 @@ namespace Clients.SailPlay.Interfaces
         UserData GetUserByPhone(string phone);
         UserData GetUserByCard(string card);
         Response UpdateUser(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender);
+        Response SendSmsCode(string phone);
+        /// <summary> Registers a guest whose phone got the SMS code. </summary>
+        UserData Register(string phone, string card, string smsCode);
+        Response ChangeCard(string phone, string card);
     }
 
     public interface IPurchasesClient
@@ -85,6 +89,35 @@ namespace Clients.SailPlay
             return Ok();
         }
 
+        public Response SendSmsCode(string phone)
+        {
+            lock (Server) Server.SmsCodes[phone] = new Random().Next(1000, 10000).ToString();
+            return Ok($"sms code sent to {phone}");
+        }
+
+        public UserData Register(string phone, string card, string smsCode)
+        {
+            lock (Server)
+            {
+                if (!Server.SmsCodes.TryGetValue(phone, out var sent) || sent != smsCode || Server.FindUser(phone, card) != null)
+                    return Copy(null);
+                Server.SmsCodes.Remove(phone);
+                return Copy(Server.AddUser(phone, card, null));
+            }
+        }
+
+        public Response ChangeCard(string phone, string card)
+        {
+            lock (Server)
+            {
+                var user = Server.FindUser(phone, null);
+                if (user == null || Server.FindUser(null, card) != null)
+                    return Error("user not found or card already used");
+                user.OriginUserId = card;
+                return Ok();
+            }
+        }
+
         private static UserData Copy(UserData user) => user == null
             ? new UserData { Status = ResponceUserDataStatus.Error }
             : user.Copy();
@@ -103,15 +136,19 @@ namespace Clients.SailPlay
         {
             lock (Server)
             {
+                // a purchase with neither phone nor card is anonymous: it adds no points and spends none
                 var user = Server.FindUser(purchase.Phone, purchase.OriginUserId);
-                if (user == null)
+                if (user == null && (purchase.Phone != null || purchase.OriginUserId != null))
                     return Error("user not found");
-                if (purchase.PointsSpent > user.Points)
+                if (purchase.PointsSpent > (user?.Points ?? 0))
                     return Error("not enough points");
-                var paid = purchase.Items.Sum(item => item.Price * item.Quantity) - purchase.PointsSpent;
                 purchase.Date = DateTime.Now;
-                purchase.PointsAdded = decimal.Floor(paid * Server.PointsPercent / 100);
-                user.Points += purchase.PointsAdded - purchase.PointsSpent;
+                if (user != null)
+                {
+                    var paid = purchase.Items.Sum(item => item.Price * item.Quantity) - purchase.PointsSpent;
+                    purchase.PointsAdded = decimal.Floor(paid * Server.PointsPercent / 100);
+                    user.Points += purchase.PointsAdded - purchase.PointsSpent;
+                }
                 foreach (var code in purchase.PromoCodes.Where(code => Server.PromoCodes.TryGetValue(code, out var usesLeft) && usesLeft > 0))
                     Server.PromoCodes[code]--;
                 Server.Purchases.Add(purchase);

@@ -17,6 +17,8 @@ namespace Clients.SailPlay.Base
         /// <summary> Promo codes with the number of purchases that may still use them. </summary>
         public Dictionary<string, int> PromoCodes { get; } = new Dictionary<string, int>();
         public List<Purchase> Purchases { get; } = new List<Purchase>();
+        /// <summary> The last SMS code sent to each phone. </summary>
+        public Dictionary<string, string> SmsCodes { get; } = new Dictionary<string, string>();
         /// <summary> Basket categories and products by number: (name, parent number). </summary>
         public Dictionary<string, (string Name, string ParentNumber)> Categories { get; } = new Dictionary<string, (string, string)>();
         public Dictionary<string, (string Name, string ParentNumber)> Products { get; } = new Dictionary<string, (string, string)>();

@@ -92,7 +92,7 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
-        public void Worker_SendsAClosedOrderOnce_AndLeavesARefusedOneUnsent()
+        public void Worker_SendsEachClosedOrderOnce_AnonymousToo_AndLeavesARefusedOneUnsent()
         {
             var guest = SailPlay.AddUser("+79001112233", "1234567890", "Анна", points: 100);
             SailPlay.PromoCodes["SALE"] = 5;
@@ -103,6 +103,9 @@ namespace Plugin.App.Tests
             Front.AddPayment(order, Cash, 400);
             var refused = OrderWithClient("+79009999999", null);
             var open = OrderWithClient(null, "1234567890");
+            var anonymous = Front.CreateOrder();
+            Resolve<IOrderCouponService>().AddCoupon(anonymous, "SALE", Front);
+            Front.CloseOrder(anonymous);
             Front.CloseOrder(order);
             Front.CloseOrder(refused);
             var worker = Resolve<SendOrdersWorker>();
@@ -110,11 +113,12 @@ namespace Plugin.App.Tests
             worker.Elapsed();
             worker.Elapsed();
 
-            var purchase = SailPlay.Purchases.Single();
+            Assert.Equal(new[] { anonymous.Id.ToString(), order.Id.ToString() }, SailPlay.Purchases.Select(item => item.OrderId).OrderBy(id => id == order.Id.ToString()));
+            var purchase = SailPlay.Purchases.Single(item => item.OrderId == order.Id.ToString());
             Assert.Equal(order.Id.ToString(), purchase.OrderId);
             Assert.Equal(("111", 2m, 250m), (purchase.Items.Single().Sku, purchase.Items.Single().Quantity, purchase.Items.Single().Price));
             Assert.Equal(new[] { "SALE" }, purchase.PromoCodes);
-            Assert.Equal((100m, 40m, 40m, 4), (purchase.PointsSpent, purchase.PointsAdded, guest.Points, SailPlay.PromoCodes["SALE"]));
+            Assert.Equal((100m, 40m, 40m, 3), (purchase.PointsSpent, purchase.PointsAdded, guest.Points, SailPlay.PromoCodes["SALE"]));
             Assert.Equal("True", Front.TryGetOrderExternalDataByKey(order, "CheckSended"));
             Assert.Null(Front.TryGetOrderExternalDataByKey(refused, "CheckSended"));
             Assert.Null(Front.TryGetOrderExternalDataByKey(open, "CheckSended"));

@@ -57,6 +57,30 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
+        public void Registration_WithTheSmsCodeSentToThePhone_RefusedWithAWrongOne()
+        {
+            var users = Resolve<ISailPlayUserService>();
+            Assert.Equal(ResponceStatus.OK, users.SendSmsCode("+79001112233").Status);
+
+            Assert.Equal(ResponceUserDataStatus.Error, users.RegisterUser("+79001112233", "1234567890", "wrong").Status);
+            Assert.Equal(ResponceUserDataStatus.Success, users.RegisterUser("+79001112233", "1234567890", SailPlay.SmsCodes["+79001112233"]).Status);
+            Assert.Equal("+79001112233", users.GetUserData("1234567890").Phone);
+        }
+
+        [Fact]
+        public void ChangeCard_ReplacesTheGuestsCard_ACardInUseIsRefused()
+        {
+            SailPlay.AddUser("+79001112233", "1111111111", "Анна");
+            SailPlay.AddUser("+79004445566", "2222222222", "Борис");
+            var users = Resolve<ISailPlayUserService>();
+
+            Assert.Equal(ResponceStatus.Error, users.ChangeCard("+79001112233", "2222222222").Status);
+            Assert.Equal(ResponceStatus.OK, users.ChangeCard("+79001112233", "3333333333").Status);
+            Assert.Equal("Анна", users.GetUserData("3333333333").FirstName);
+            Assert.Equal(ResponceUserDataStatus.Error, users.GetUserData("1111111111").Status);
+        }
+
+        [Fact]
         public void CheckPromocode_Ok_NotFound_NotAvailable()
         {
             SailPlay.PromoCodes["SALE"] = 1;

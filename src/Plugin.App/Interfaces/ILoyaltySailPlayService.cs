@@ -11,7 +11,7 @@ namespace Plugin.App.Interfaces
     {
         LoyaltySailPlayService.PromocodeStatus CheckPromocode(string promocode, UserData userData);
 
-        /// <summary> Отправить закрытый заказ покупкой в SailPlay; null, если покупка не создана. </summary>
+        /// <summary> Отправить закрытый заказ покупкой в SailPlay, с гостем заказа или анонимно; null, если покупка не создана. </summary>
         Response SendOrder(IOrder order);
 
         /// <summary> Продукты iikoFront, которые SailPlay предлагает гостю. </summary>

@@ -69,8 +69,6 @@ namespace Plugin.App.Services.SailPlay
             {
                 var phone = _orderUserService.GetUserPhone(order);
                 var card = _orderUserService.GetUserCard(order);
-                if (string.IsNullOrWhiteSpace(phone) && string.IsNullOrWhiteSpace(card))
-                    return null;
 
                 var response = _purchasesClient.NewPurchase(new Purchase
                 {

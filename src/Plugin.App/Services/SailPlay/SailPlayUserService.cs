@@ -29,6 +29,15 @@ namespace Plugin.App.Services.SailPlay
             => _usersClient.UpdateUser(phone, birthDate, lastName, firstName, middleName, gender);
 
         /// <inheritdoc />
+        public Response SendSmsCode(string phone) => _usersClient.SendSmsCode(phone);
+
+        /// <inheritdoc />
+        public UserData RegisterUser(string phone, string cardNumber, string smsCode) => _usersClient.Register(phone, cardNumber, smsCode);
+
+        /// <inheritdoc />
+        public Response ChangeCard(string phone, string cardNumber) => _usersClient.ChangeCard(phone, cardNumber);
+
+        /// <inheritdoc />
         public List<Purchase> GetPurchases(UserData userData) => _purchasesClient.GetPurchases(userData.Phone, userData.OriginUserId);
 
         /// <inheritdoc />

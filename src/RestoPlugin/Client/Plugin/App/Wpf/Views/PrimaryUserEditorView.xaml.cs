@@ -68,11 +68,11 @@ namespace Plugin.App.Wpf.Views
                     .DisposeWith(disposable);
 
                 this.WhenAnyObservable(x => x.ViewModel.CreateGuestCommand.IsExecuting)
-                    .BindTo(this, x => x.Visibility, new TrueToHiddenConverter())
+                    .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
                     .DisposeWith(disposable);
                 
                 this.WhenAnyObservable(x => x.ViewModel.CreateNewCardCommand.IsExecuting)
-                    .BindTo(this, x => x.Visibility, new TrueToHiddenConverter())
+                    .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
                     .DisposeWith(disposable);
             });
             Locator.Current?.GetService<ResourceService>()?.SetTheme(Resources);
