@@ -53,14 +53,18 @@ namespace Plugin.Sdk.Wpf.ViewModels
         {
             View = new Window { Width = 900, Height = 640, WindowStartupLocation = WindowStartupLocation.CenterScreen, Title = "SailPlay" };
             View.Content = new RoutedViewHost { Router = Router };
+            // a scanner types a code and Enter within moments; a person types slower
             var typed = string.Empty;
-            View.PreviewTextInput += (_, args) => typed += args.Text;
+            var lastTyped = DateTime.MinValue;
+            View.PreviewTextInput += (_, args) =>
+            {
+                typed = (DateTime.Now - lastTyped).TotalMilliseconds < 100 ? typed + args.Text : args.Text;
+                lastTyped = DateTime.Now;
+            };
             View.PreviewKeyDown += (_, args) =>
             {
-                if (args.Key != Key.Enter || typed.Length == 0)
-                    return;
-                barcodeScanned(typed.Trim());
-                typed = string.Empty;
+                if (args.Key == Key.Enter && (DateTime.Now - lastTyped).TotalMilliseconds < 100 && typed.Trim().Length > 1)
+                    barcodeScanned(typed.Trim());
             };
         }
 

@@ -38,7 +38,6 @@ namespace Resto.Front.Api
         public List<ButtonInfo> Buttons { get; } = new List<ButtonInfo>();
         /// <summary> Messages shown to the cashier: "error: ...", "warning: ...", "notification: ...". </summary>
         public List<string> Messages { get; } = new List<string>();
-        public List<string> ProgressMessages { get; } = new List<string>();
         /// <summary> What the user types on the on-screen keyboard, answer by answer. </summary>
         public Queue<string> KeyboardInput { get; } = new Queue<string>();
         public string CountryPhoneCode { get; set; } = "+7";
@@ -230,7 +229,7 @@ namespace Resto.Front.Api
 
         // IViewManager
 
-        public void ChangeProgressBarMessage(string message) => ProgressMessages.Add(message);
+        public void ChangeProgressBarMessage(string message) { }
 
         public string ShowKeyboard(string title, string text) => KeyboardInput.Count > 0 ? KeyboardInput.Dequeue() : null;
 
