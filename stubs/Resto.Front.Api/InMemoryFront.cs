@@ -28,13 +28,13 @@ namespace Resto.Front.Api
         private readonly List<IFrontPlugin> _plugins = new List<IFrontPlugin>();
         private readonly Subject<IProduct> _productChanged = new Subject<IProduct>();
 
-        public InMemoryFront(string configurationFolder = null)
+        public InMemoryFront()
         {
-            ConfigurationFolder = configurationFolder ?? Path.Combine(Path.GetTempPath(), "iikoFront-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(ConfigurationFolder);
         }
 
-        public string ConfigurationFolder { get; }
+        /// <summary> A folder of this front's own, removed when it stops. </summary>
+        public string ConfigurationFolder { get; } = Path.Combine(Path.GetTempPath(), "iikoFront-" + Guid.NewGuid().ToString("N"));
         public List<ButtonInfo> Buttons { get; } = new List<ButtonInfo>();
         /// <summary> Messages shown to the cashier: "error: ...", "warning: ...", "notification: ...". </summary>
         public List<string> Messages { get; } = new List<string>();
@@ -58,6 +58,7 @@ namespace Resto.Front.Api
         {
             _plugins.ForEach(plugin => plugin.Dispose());
             _plugins.Clear();
+            Directory.Delete(ConfigurationFolder, true);
         }
 
         // the front's own side: what the restaurant sets up and what the cashier does
