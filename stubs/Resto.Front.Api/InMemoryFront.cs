@@ -36,11 +36,6 @@ namespace Resto.Front.Api
         /// <summary> A folder of this front's own, removed when it stops. </summary>
         public string ConfigurationFolder { get; } = Path.Combine(Path.GetTempPath(), "iikoFront-" + Guid.NewGuid().ToString("N"));
         public List<ButtonInfo> Buttons { get; } = new List<ButtonInfo>();
-        /// <summary> Messages shown to the cashier: "error: ...", "warning: ...", "notification: ...". </summary>
-        public List<string> Messages { get; } = new List<string>();
-        /// <summary> What the user types on the on-screen keyboard, answer by answer. </summary>
-        public Queue<string> KeyboardInput { get; } = new Queue<string>();
-        public string CountryPhoneCode { get; set; } = "+7";
         public IObservable<IProduct> ProductChanged => _productChanged;
 
         /// <summary> Loads a plug-in as iikoFront does: hands it the front's services and creates it. </summary>
@@ -84,9 +79,6 @@ namespace Resto.Front.Api
             _productChanged.OnNext(product);
             return product;
         }
-
-        public void AddGroupModifier(IProduct product, string name, params IProduct[] items)
-            => ((Product)product).Modifiers.Add(new GroupModifier { Name = name, Items = items });
 
         public void ChangeProduct(IProduct product, string name, string number)
         {
@@ -140,7 +132,7 @@ namespace Resto.Front.Api
             return new Credentials { User = user };
         }
 
-        public string GetHostCountryPhoneCode() => CountryPhoneCode;
+        public string GetHostCountryPhoneCode() => "+7";
 
         public void AddButtonToOrderEditScreen(string caption, Action<IViewManager, IOperationService, IOrder> callback)
             => Buttons.Add(new ButtonInfo { Screen = "order", Caption = caption, Press = order => callback(this, this, order) });
@@ -202,9 +194,10 @@ namespace Resto.Front.Api
                                         && (searchType == SearchType.Equals ? client.CardNumber == text : client.CardNumber.Contains(text)))
                 .ToList();
 
-        public void AddErrorMessage(string message) => Messages.Add("error: " + message);
-        public void AddWarningMessage(string message) => Messages.Add("warning: " + message);
-        public void AddNotificationMessage(string message) => Messages.Add("notification: " + message);
+        // messages shown to the cashier
+        public void AddErrorMessage(string message) => Console.WriteLine("error: " + message);
+        public void AddWarningMessage(string message) => Console.WriteLine("warning: " + message);
+        public void AddNotificationMessage(string message) => Console.WriteLine("notification: " + message);
 
         public IReadOnlyList<IProductGroup> GetProductGroups() => _groups.ToList();
         public IReadOnlyList<IProduct> GetAllProducts() => _products.ToList();
@@ -214,7 +207,8 @@ namespace Resto.Front.Api
 
         public IProduct TryGetProductById(Guid id) => _products.FirstOrDefault(product => product.Id == id);
 
-        public IReadOnlyList<IGroupModifier> GetGroupModifiers(IProduct product) => ((Product)GetProductById(product.Id)).Modifiers;
+        /// <summary> Products here are sold without modifiers. </summary>
+        public IReadOnlyList<IGroupModifier> GetGroupModifiers(IProduct product) => new List<IGroupModifier>();
 
         public IReadOnlyList<IPaymentType> GetPaymentTypes() => _paymentTypes.ToList();
 
@@ -232,7 +226,8 @@ namespace Resto.Front.Api
 
         public void ChangeProgressBarMessage(string message) { }
 
-        public string ShowKeyboard(string title, string text) => KeyboardInput.Count > 0 ? KeyboardInput.Dequeue() : null;
+        /// <summary> No one types on this front's keyboard: the input is cancelled. </summary>
+        public string ShowKeyboard(string title, string text) => null;
 
         private Order OpenOrder(IOrder order)
         {
@@ -340,14 +335,7 @@ namespace Resto.Front.Api
             public bool IsActive { get; set; }
             public decimal Price { get; set; }
             public ProductGroup Parent { get; set; }
-            public List<IGroupModifier> Modifiers { get; } = new List<IGroupModifier>();
             public IProductGroup TryGetParent() => Parent;
-        }
-
-        private sealed class GroupModifier : IGroupModifier
-        {
-            public string Name { get; set; }
-            public IReadOnlyList<IProduct> Items { get; set; }
         }
     }
 }
