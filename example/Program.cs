@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using Autofac;
 using Clients.SailPlay.Base;
+using Clients.SailPlay.Models;
+using LazyCache;
 using Plugin.App;
 using Plugin.App.Interfaces;
 using Plugin.App.Services;
@@ -14,8 +16,11 @@ using Plugin.Sdk.Wpf;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Payments;
+using Serilog.Core;
 
-var sailPlay = SailPlayServer.Current;
+// The restaurant's SailPlay account: SailPlay serves it, and the plug-in's settings hold it.
+var account = new SailPlayConfig { Server = "https://sailplay.ru", PinCode = "4321", StoreDepartmentId = "1001", StoreDepartmentKey = "department-key" };
+var sailPlay = SailPlayServer.Current = new SailPlayServer(account);
 var guest = sailPlay.AddUser("+79001234567", "1234567890", "Анна", points: 500);
 sailPlay.PromoCodes["WELCOME"] = 10;
 
@@ -31,6 +36,10 @@ front.AddProduct("Хлеб", "900", 50);
 front.AddPaymentType("Наличные", PaymentTypeKind.Cash);
 front.AddPaymentType(OrderPaymentService.PointPaymentTypeName, PaymentTypeKind.External);
 front.AddPaymentType(OrderPaymentService.DiscountPaymentTypeName, PaymentTypeKind.External);
+var settings = new SailPlayPluginConfigurationService(front, new CachingService(), Logger.None);
+var config = settings.Load();
+config.FirstSailPlayAccount = account;
+settings.Save(config);
 
 front.LoadPlugin<SailPlayPlugin>();
 Console.WriteLine("Buttons the plug-in added:");

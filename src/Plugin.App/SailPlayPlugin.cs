@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Autofac;
 using Clients.SailPlay;
 using Clients.SailPlay.Interfaces;
+using Clients.SailPlay.Models;
 using LazyCache;
 using LazyCache.Providers;
 using Microsoft.Extensions.Caching.Memory;
@@ -89,9 +90,9 @@ namespace Plugin.App
             builder.RegisterInstance(FrontServices.Integration).ExternallyOwned();
             builder.RegisterType<DialogNotifyService>().AsSelf().As<IDialogNotifyService>().SingleInstance();
             builder.RegisterType<DialogService>().As<IDialogService>().SingleInstance();
-            builder.RegisterType<BasketClient>().As<IBasketClient>().SingleInstance();
-            builder.RegisterType<UsersClient>().As<IUsersClient>().SingleInstance();
-            builder.RegisterType<PurchasesClient>().As<IPurchasesClient>().SingleInstance();
+            builder.Register(context => new BasketClient(Account(context))).As<IBasketClient>().SingleInstance();
+            builder.Register(context => new UsersClient(Account(context))).As<IUsersClient>().SingleInstance();
+            builder.Register(context => new PurchasesClient(Account(context))).As<IPurchasesClient>().SingleInstance();
             builder.RegisterInstance(new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())))).As<IAppCache>();
             builder.RegisterInstance(new LoggerConfiguration()
                 .WriteTo.File(Path.Combine(FrontServices.Integration.ConfigurationFolder, "logs", "sailplay-.log"), rollingInterval: RollingInterval.Day)
@@ -100,6 +101,15 @@ namespace Plugin.App
                 .AuthenticateByPin(context.Resolve<IGeneralConstantsService>().IikoUserPin)).SingleInstance();
 
             return builder.Build();
+        }
+
+        /// <summary>
+        /// Учётная запись SailPlay из настроек плагина, читается при каждом вызове.
+        /// </summary>
+        private static Func<SailPlayConfig> Account(IComponentContext context)
+        {
+            var configurationService = context.Resolve<BaseConfigurationService<SailPlayPluginConfig>>();
+            return () => configurationService.Get().FirstSailPlayAccount;
         }
 
         /// <summary>

@@ -41,14 +41,20 @@ namespace Clients.SailPlay
 
     public sealed class BasketClient : BaseClient, IBasketClient
     {
+        public BasketClient(Func<SailPlayConfig> account) : base(account) { }
+
         public Response AddCategory(string name, string number, string parentNumber)
         {
+            if (Refused)
+                return Refusal;
             lock (Server) Server.Categories[number] = (name, parentNumber);
             return Ok();
         }
 
         public Response AddProduct(string name, string number, string parentNumber)
         {
+            if (Refused)
+                return Refusal;
             lock (Server)
             {
                 if (Server.Products.ContainsKey(number))
@@ -60,6 +66,8 @@ namespace Clients.SailPlay
 
         public Response EditProduct(string name, string number, string parentNumber)
         {
+            if (Refused)
+                return Refusal;
             lock (Server)
             {
                 if (!Server.Products.ContainsKey(number))
@@ -72,12 +80,16 @@ namespace Clients.SailPlay
 
     public sealed class UsersClient : BaseClient, IUsersClient
     {
-        public UserData GetUserByPhone(string phone) => Copy(Server.FindUser(phone, null));
+        public UsersClient(Func<SailPlayConfig> account) : base(account) { }
 
-        public UserData GetUserByCard(string card) => Copy(Server.FindUser(null, card));
+        public UserData GetUserByPhone(string phone) => Copy(Refused ? null : Server.FindUser(phone, null));
+
+        public UserData GetUserByCard(string card) => Copy(Refused ? null : Server.FindUser(null, card));
 
         public Response UpdateUser(string phone, string birthDate, string lastName, string firstName, string middleName, Gender gender)
         {
+            if (Refused)
+                return Refusal;
             var user = Server.FindUser(phone, null);
             if (user == null)
                 return Error("user not found");
@@ -91,6 +103,8 @@ namespace Clients.SailPlay
 
         public Response SendSmsCode(string phone)
         {
+            if (Refused)
+                return Refusal;
             lock (Server) Server.SmsCodes[phone] = new Random().Next(1000, 10000).ToString();
             return Ok($"sms code sent to {phone}");
         }
@@ -99,7 +113,7 @@ namespace Clients.SailPlay
         {
             lock (Server)
             {
-                if (!Server.SmsCodes.TryGetValue(phone, out var sent) || sent != smsCode || Server.FindUser(phone, card) != null)
+                if (Refused || !Server.SmsCodes.TryGetValue(phone, out var sent) || sent != smsCode || Server.FindUser(phone, card) != null)
                     return Copy(null);
                 Server.SmsCodes.Remove(phone);
                 return Copy(Server.AddUser(phone, card, null));
@@ -108,6 +122,8 @@ namespace Clients.SailPlay
 
         public Response ChangeCard(string phone, string card)
         {
+            if (Refused)
+                return Refusal;
             lock (Server)
             {
                 var user = Server.FindUser(phone, null);
@@ -125,8 +141,12 @@ namespace Clients.SailPlay
 
     public sealed class PurchasesClient : BaseClient, IPurchasesClient
     {
+        public PurchasesClient(Func<SailPlayConfig> account) : base(account) { }
+
         public Response CheckPromoCode(string code)
         {
+            if (Refused)
+                return Refusal;
             if (code == null || !Server.PromoCodes.TryGetValue(code, out var usesLeft))
                 return Error("promocode not found");
             return usesLeft > 0 ? Ok() : Error("promocode not available");
@@ -134,6 +154,8 @@ namespace Clients.SailPlay
 
         public Response NewPurchase(Purchase purchase)
         {
+            if (Refused)
+                return Refusal;
             lock (Server)
             {
                 // a purchase with neither phone nor card is anonymous: it adds no points and spends none
@@ -158,7 +180,7 @@ namespace Clients.SailPlay
 
         public List<Purchase> GetPurchases(string phone, string card)
         {
-            var user = Server.FindUser(phone, card);
+            var user = Refused ? null : Server.FindUser(phone, card);
             lock (Server)
                 return Server.Purchases.Where(purchase => user != null && Server.FindUser(purchase.Phone, purchase.OriginUserId) == user).ToList();
         }

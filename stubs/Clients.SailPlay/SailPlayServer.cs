@@ -1,5 +1,6 @@
-// Stand-in for the SailPlay service itself, kept in memory: guests, promo codes, purchases and the product basket.
-// The example or a test puts in the state that a run needs.
+// Stand-in for the SailPlay service itself, kept in memory: the one restaurant account it serves, guests, promo codes,
+// purchases and the product basket. The example or a test puts in the state that a run needs.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clients.SailPlay.Models;
@@ -9,7 +10,12 @@ namespace Clients.SailPlay.Base
     public sealed class SailPlayServer
     {
         /// <summary> The SailPlay that the clients talk to. </summary>
-        public static SailPlayServer Current { get; set; } = new SailPlayServer();
+        public static SailPlayServer Current { get; set; }
+
+        public SailPlayServer(SailPlayConfig account) => Account = account;
+
+        /// <summary> The restaurant's account (server, store department id and key, PIN) that this SailPlay serves. </summary>
+        public SailPlayConfig Account { get; }
 
         /// <summary> Points that a purchase adds, in percent of the sum paid in money. </summary>
         public decimal PointsPercent { get; set; } = 10;
@@ -30,14 +36,28 @@ namespace Clients.SailPlay.Base
             return user;
         }
 
+        internal bool Serves(SailPlayConfig account)
+            => account != null && account.Server == Account.Server && account.StoreDepartmentId == Account.StoreDepartmentId
+               && account.StoreDepartmentKey == Account.StoreDepartmentKey && account.PinCode == Account.PinCode;
+
         internal UserData FindUser(string phone, string card)
             => Users.FirstOrDefault(user => (phone != null && user.Phone == phone) || (card != null && user.OriginUserId == card));
     }
 
-    /// <summary> What every client shares: the SailPlay it talks to and its answers. </summary>
+    /// <summary> What every client shares: the SailPlay it talks to, the account it calls with, and its answers. </summary>
     public abstract class BaseClient
     {
+        private readonly Func<SailPlayConfig> _account;
+
+        /// <param name="account"> The account, read at each call. </param>
+        protected BaseClient(Func<SailPlayConfig> account) => _account = account;
+
         protected SailPlayServer Server => SailPlayServer.Current;
+
+        /// <summary> SailPlay refuses a call made with an account that it does not serve. </summary>
+        protected bool Refused => !Server.Serves(_account());
+
+        protected static Response Refusal => Error("wrong store department, key or PIN");
 
         protected static Response Ok(string content = "ok") => new Response { Status = Enums.ResponceStatus.OK, Content = content };
 

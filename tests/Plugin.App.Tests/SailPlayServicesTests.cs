@@ -23,6 +23,28 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
+        public void AccountWithAWrongKey_IsRefused_UntilTheRightOneIsSaved()
+        {
+            SailPlay.AddUser("+79001112233", "1234567890", "Анна");
+            var settings = Resolve<SailPlayPluginConfigurationService>();
+            var order = OrderWithClient(null, "1234567890");
+            Front.AddItem(order, Latte, 1);
+            Front.CloseOrder(order);
+            var worker = Resolve<SendOrdersWorker>();
+
+            SaveAccount(settings, "wrong-key");
+            worker.Elapsed();
+            Assert.Equal(ResponceUserDataStatus.Error, Resolve<ISailPlayUserService>().GetUserData("1234567890").Status);
+            Assert.Null(Front.TryGetOrderExternalDataByKey(order, "CheckSended"));
+            Assert.Empty(SailPlay.Purchases);
+
+            SaveAccount(settings, Key);
+            worker.Elapsed();
+            Assert.Equal("True", Front.TryGetOrderExternalDataByKey(order, "CheckSended"));
+            Assert.Equal(order.Id.ToString(), SailPlay.Purchases.Single().OrderId);
+        }
+
+        [Fact]
         public void UpdateUserDataByPhone_ChangesTheGuest_UnknownPhoneIsAnError()
         {
             SailPlay.AddUser("+79001112233", "1234567890", "Анна");
