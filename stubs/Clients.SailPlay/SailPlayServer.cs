@@ -12,10 +12,10 @@ namespace Clients.SailPlay.Base
         /// <summary> The SailPlay that the clients talk to. </summary>
         public static SailPlayServer Current { get; set; }
 
-        public SailPlayServer(SailPlayConfig account) => Account = account;
-
         /// <summary> The restaurant's account (server, store department id and key, PIN) that this SailPlay serves. </summary>
-        public SailPlayConfig Account { get; }
+        private readonly SailPlayConfig _account;
+
+        public SailPlayServer(SailPlayConfig account) => _account = account;
 
         /// <summary> Points that a purchase adds, in percent of the sum paid in money. </summary>
         public decimal PointsPercent { get; set; } = 10;
@@ -37,8 +37,8 @@ namespace Clients.SailPlay.Base
         }
 
         internal bool Serves(SailPlayConfig account)
-            => account != null && account.Server == Account.Server && account.StoreDepartmentId == Account.StoreDepartmentId
-               && account.StoreDepartmentKey == Account.StoreDepartmentKey && account.PinCode == Account.PinCode;
+            => account.Server == _account.Server && account.StoreDepartmentId == _account.StoreDepartmentId
+               && account.StoreDepartmentKey == _account.StoreDepartmentKey && account.PinCode == _account.PinCode;
 
         internal UserData FindUser(string phone, string card)
             => Users.FirstOrDefault(user => (phone != null && user.Phone == phone) || (card != null && user.OriginUserId == card));
