@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json;
 using Plugin.App.Interfaces;
 using Plugin.App.Workers;
 using Resto.Front.Api.Data.Orders;
@@ -9,7 +10,7 @@ namespace Plugin.App.Tests
     public class OrderServicesTests : PluginTest
     {
         [Fact]
-        public void Coupons_AreKeptInTheOrdersExternalData_EachOnce()
+        public void Coupons_AreKeptInTheOrdersExternalData_EachOnce_TheLastAddedIsCurrent_UntilDeleted()
         {
             var coupons = Resolve<IOrderCouponService>();
             var order = Front.CreateOrder();
@@ -19,9 +20,17 @@ namespace Plugin.App.Tests
             coupons.AddCoupon(order, "B2", Front);
             coupons.AddCoupon(order, "A1", Front);
 
-            Assert.Equal(new[] { "A1", "B2" }, coupons.GetCoupons(order));
-            Assert.Equal("B2", coupons.GetCoupon(order));
+            Assert.Equal(new[] { "B2", "A1" }, coupons.GetCoupons(order));
+            Assert.Equal("A1", coupons.GetCoupon(order));
             Assert.Contains("B2", Front.TryGetOrderExternalDataByKey(order, "promocodes"));
+
+            coupons.DeleteCoupon(order, Front);
+            Assert.Equal("", coupons.GetCoupon(order));
+            coupons.AddCoupon(order, "C3", Front);
+            coupons.DeleteCoupon(order, Front);
+            Assert.Equal("", coupons.GetCoupon(order));
+            coupons.AddCoupon(order, "A1", Front);
+            Assert.Equal("A1", coupons.GetCoupon(order));
         }
 
         [Fact]
@@ -118,6 +127,7 @@ namespace Plugin.App.Tests
             Assert.Equal(order.Id.ToString(), purchase.OrderId);
             Assert.Equal(("111", 2m, 250m), (purchase.Items.Single().Sku, purchase.Items.Single().Quantity, purchase.Items.Single().Price));
             Assert.Equal(new[] { "SALE" }, purchase.PromoCodes);
+            Assert.Contains("\"close_date_time\"", JsonConvert.SerializeObject(purchase.Attributes));
             Assert.Equal((100m, 40m, 40m, 3), (purchase.PointsSpent, purchase.PointsAdded, guest.Points, SailPlay.PromoCodes["SALE"]));
             Assert.Equal("True", Front.TryGetOrderExternalDataByKey(order, "CheckSended"));
             Assert.Null(Front.TryGetOrderExternalDataByKey(refused, "CheckSended"));

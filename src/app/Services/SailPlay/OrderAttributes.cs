@@ -10,7 +10,7 @@ namespace Plugin.App.Services.SailPlay {
         public string DeliveryType { get; set; }
         [JsonProperty("open_date_time")]
         public DateTime OpenDateTime { get; set; }
-        [JsonProperty("close_sate_time", NullValueHandling = NullValueHandling.Ignore)]
+        [JsonProperty("close_date_time", NullValueHandling = NullValueHandling.Ignore)]
         public DateTime? CloseDateTime { get; set; }
         [JsonProperty("cashier_id", NullValueHandling = NullValueHandling.Ignore)]
         public Guid? CashierId { get; set; }

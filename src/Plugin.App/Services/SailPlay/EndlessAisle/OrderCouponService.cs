@@ -32,8 +32,9 @@ namespace Plugin.App.Services.SailPlay
         public string AddCoupon(IOrder order, string coupon, IOperationService operationService)
         {
             var coupons = GetCoupons(order);
-            if (!coupons.Contains(coupon)) 
+            if (coupons.LastOrDefault() != coupon) 
             {
+                coupons.Remove(coupon);
                 coupons.Add(coupon);
                 operationService.AddOrderExternalData(_promocodseKey, coupons.ToJson(Formatting.Indented), true, order, _credentials);
             }
