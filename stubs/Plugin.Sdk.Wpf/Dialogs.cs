@@ -99,7 +99,7 @@ namespace Plugin.Sdk.Wpf.Services
         public IRoutableViewModel Navigate<T>(RoutingState router, params Parameter[] parameters) where T : IRoutableViewModel
         {
             var viewModel = PluginContext.Container.Resolve<T>(parameters);
-            router.Navigate.Execute(viewModel);
+            router.Navigate.Execute(viewModel).Subscribe();
             return viewModel;
         }
 

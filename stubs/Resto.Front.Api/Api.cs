@@ -62,7 +62,9 @@ namespace Resto.Front.Api
     /// <summary> Changes of the order that are made together by <see cref="IOperationService.SubmitChanges"/>. </summary>
     public interface IEditSession
     {
-        void AddOrderProductItem(decimal amount, IProduct product, IOrder order, IGuest guest);
+        /// <summary> Adds the product to the order; the item given back takes the modifiers added in the same session. </summary>
+        IOrderProductItem AddOrderProductItem(decimal amount, IProduct product, IOrder order, IGuest guest);
+        void AddOrderModifierItem(decimal amount, IProduct modifier, IOrder order, IOrderProductItem productItem);
         void AddPaymentItem(decimal sum, IPaymentType paymentType, IOrder order);
     }
 

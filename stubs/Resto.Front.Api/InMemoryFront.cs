@@ -241,8 +241,15 @@ namespace Resto.Front.Api
         {
             public List<(IOrder Order, Action<Order> Apply)> Changes { get; } = new List<(IOrder, Action<Order>)>();
 
-            public void AddOrderProductItem(decimal amount, IProduct product, IOrder order, IGuest guest)
-                => Changes.Add((order, changed => changed.ItemList.Add(new OrderProductItem { Product = product, Amount = amount, Price = ((Product)product).Price })));
+            public IOrderProductItem AddOrderProductItem(decimal amount, IProduct product, IOrder order, IGuest guest)
+            {
+                var item = new OrderProductItem { Product = product, Amount = amount, Price = ((Product)product).Price };
+                Changes.Add((order, changed => changed.ItemList.Add(item)));
+                return item;
+            }
+
+            public void AddOrderModifierItem(decimal amount, IProduct modifier, IOrder order, IOrderProductItem productItem)
+                => Changes.Add((order, changed => ((OrderProductItem)productItem).Modifiers.Add((modifier, amount))));
 
             public void AddPaymentItem(decimal sum, IPaymentType paymentType, IOrder order)
                 => Changes.Add((order, changed => changed.PaymentList.Add(new PaymentItem { Type = paymentType, Sum = sum })));
@@ -291,6 +298,7 @@ namespace Resto.Front.Api
             public IProduct Product { get; set; }
             public decimal Amount { get; set; }
             public decimal Price { get; set; }
+            public List<(IProduct Modifier, decimal Amount)> Modifiers { get; } = new List<(IProduct, decimal)>();
         }
 
         private sealed class PaymentItem : IPaymentItem

@@ -265,6 +265,7 @@ namespace Plugin.App.Wpf.ViewModels
                     }
                     finally
                     {
+                        ScanValue = null;
                         _viewManager.ChangeProgressBarMessage("Подождите пожалуйста.");
                     }
                 });

@@ -91,7 +91,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute());
+                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute().Subscribe());
             }
             catch (Exception ex)
             {

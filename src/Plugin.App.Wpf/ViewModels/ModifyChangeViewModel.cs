@@ -57,9 +57,9 @@ namespace Plugin.App.Wpf.ViewModels
                 var order = operationService.GetOrderById(_productItem.Order.Id);
                 var guest = order.Guests.FirstOrDefault();
                 var editSession = operationService.CreateEditSession();
-                editSession.AddOrderProductItem(1, product, order, guest);
+                var productItem = editSession.AddOrderProductItem(1, product, order, guest);
                 foreach (var modifier in Modifiers.Where(item => item.IsChosen))
-                    editSession.AddOrderProductItem(1, modifier.Product, order, guest);
+                    editSession.AddOrderModifierItem(1, modifier.Product, order, productItem);
                 operationService.SubmitChanges(_productItem.Credentials, editSession);
                 operationService.AddNotificationMessage($"Блюдо '{product.Name}' было добавлено.");
                 Back();
@@ -75,7 +75,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute());
+                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute().Subscribe());
             }
             catch (Exception ex)
             {

@@ -159,7 +159,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute());
+                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute().Subscribe());
             }
             catch (Exception ex)
             {

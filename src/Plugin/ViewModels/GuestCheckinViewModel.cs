@@ -197,7 +197,7 @@ namespace Plugin.App.Wpf.ViewModels
                 Dispatcher?.Invoke(() =>
                 {
                     _disposables?.Dispose();
-                    HostScreen.Router.NavigateBack.Execute();
+                    HostScreen.Router.NavigateBack.Execute().Subscribe();
                 });
             }
             catch (Exception e)

@@ -196,7 +196,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         {
             try
             {
-                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute());
+                Dispatcher.Invoke(() => HostScreen.Router.NavigateBack.Execute().Subscribe());
             }
             catch (Exception ex)
             {
