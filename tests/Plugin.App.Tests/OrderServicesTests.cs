@@ -10,7 +10,7 @@ namespace Plugin.App.Tests
     public class OrderServicesTests : PluginTest
     {
         [Fact]
-        public void Coupons_AreKeptInTheOrdersExternalData_EachOnce_TheLastAddedIsCurrent_UntilDeleted()
+        public void Coupons_AreKeptInTheOrdersExternalData_EachOnce_TheLastIsCurrent_UntilDeleted()
         {
             var coupons = Resolve<IOrderCouponService>();
             var order = Front.CreateOrder();
@@ -20,8 +20,8 @@ namespace Plugin.App.Tests
             coupons.AddCoupon(order, "B2", Front);
             coupons.AddCoupon(order, "A1", Front);
 
-            Assert.Equal(new[] { "B2", "A1" }, coupons.GetCoupons(order));
-            Assert.Equal("A1", coupons.GetCoupon(order));
+            Assert.Equal(new[] { "A1", "B2" }, coupons.GetCoupons(order));
+            Assert.Equal("B2", coupons.GetCoupon(order));
             Assert.Contains("B2", Front.TryGetOrderExternalDataByKey(order, "promocodes"));
 
             coupons.DeleteCoupon(order, Front);

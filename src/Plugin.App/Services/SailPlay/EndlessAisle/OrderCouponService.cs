@@ -32,7 +32,7 @@ namespace Plugin.App.Services.SailPlay
         public string AddCoupon(IOrder order, string coupon, IOperationService operationService)
         {
             var coupons = GetCoupons(order);
-            if (coupons.LastOrDefault() != coupon) 
+            if (!coupons.Contains(coupon) || coupon == string.Empty || coupons.Last() == string.Empty) 
             {
                 coupons.Remove(coupon);
                 coupons.Add(coupon);
