@@ -45,7 +45,7 @@ namespace Plugin.App.Wpf.ViewModels
         private readonly BaseConfigurationService<SailPlayPluginConfig> _configurationService;
         private readonly IDialogNotifyService _notifyService;
 
-        private IDisposable _subscrubeScanHandler;
+        private IDisposable _subscribeScanHandler;
         private const string DefaultStatusMessage = "Выберите действие для использования возможностей программы лояльности";
         private const string ErrorStatusMessage = "Гость с номером {0} не найден";
         
@@ -155,7 +155,7 @@ namespace Plugin.App.Wpf.ViewModels
             StatusMessage = DefaultStatusMessage;
             if (viewModel is ActionChoiceViewModel)
             {
-                _subscrubeScanHandler =
+                _subscribeScanHandler =
                     _notifyService.BarcodeScanned.Where(q => !string.IsNullOrEmpty(q))
                         .Subscribe(s =>
                         {
@@ -164,7 +164,7 @@ namespace Plugin.App.Wpf.ViewModels
             }
             else
             {
-                _subscrubeScanHandler.Dispose();
+                _subscribeScanHandler.Dispose();
             }
         }
 
@@ -426,7 +426,7 @@ namespace Plugin.App.Wpf.ViewModels
 
         public void Dispose()
         {
-            _subscrubeScanHandler.Dispose();
+            _subscribeScanHandler.Dispose();
             _disposables?.Dispose();
         }
     }

@@ -12,7 +12,7 @@ namespace Plugin.App.Services.SailPlay
 {
     public sealed class OrderCouponService : IOrderCouponService
     {
-        private const string _promocodseKey = "promocodes";
+        private const string _promocodesKey = "promocodes";
 
         private readonly IOperationService _operationService;
         private readonly ICredentials _credentials;
@@ -36,14 +36,14 @@ namespace Plugin.App.Services.SailPlay
             {
                 coupons.Remove(coupon);
                 coupons.Add(coupon);
-                operationService.AddOrderExternalData(_promocodseKey, coupons.ToJson(Formatting.Indented), true, order, _credentials);
+                operationService.AddOrderExternalData(_promocodesKey, coupons.ToJson(Formatting.Indented), true, order, _credentials);
             }
             return coupon;
         }
 
         public List<string> GetCoupons(IOrder order)
         {
-            var externalData = _operationService.TryGetOrderExternalDataByKey(order, _promocodseKey);
+            var externalData = _operationService.TryGetOrderExternalDataByKey(order, _promocodesKey);
 
             return string.IsNullOrEmpty(externalData)
                 ? new List<string>()
