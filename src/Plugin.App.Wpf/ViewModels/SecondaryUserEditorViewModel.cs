@@ -84,8 +84,8 @@ namespace Plugin.App.Wpf.ViewModels
             _disposables = disposer;
         }
 
-        public Dispatcher Dispatcher => ((DispatcherObject)(HostScreen as AppRouterScreen).View).Dispatcher;
-        public string UrlPathSegment => "GuestCheckinView";
+        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
+        public string UrlPathSegment => "SecondaryUserEditorView";
         public IScreen HostScreen { get; }
         public IViewManager ViewManager { get; }
 
