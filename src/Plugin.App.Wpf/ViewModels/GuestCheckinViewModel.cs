@@ -269,7 +269,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                var userData = null as Clients.SailPlay.Models.UserData;
+                Clients.SailPlay.Models.UserData userData = null;
                 if (_validateService.Phone(Phone))
                 {
                     ViewManager.ChangeProgressBarMessage($"Получение информации о пользователе через номер телефона.");

@@ -91,14 +91,14 @@ namespace Plugin.App.Wpf.ViewModels
             LoadConfigCommand.Execute().RunAsync(_tokenSource.Token);
         }
 
-        public Dispatcher Dispatcher => ((DispatcherObject)(HostScreen as AppRouterScreen).View).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
         public string UrlPathSegment => "SailPlayConfiguratorView";
         public IScreen HostScreen { get; }
         public IViewManager ViewManager { get; }
 
         public ReactiveCommand<Unit, Unit> LoadConfigCommand { get; }
         public ReactiveCommand<Unit, Unit> SaveConfigCommand { get; }
-        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create(((Window)(HostScreen as AppRouterScreen).View).Close);
+        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create((HostScreen as AppRouterScreen).View.Close);
 
         public IObservable<Unit> LoadConfig() => Observable.Start(() =>
         {
@@ -149,7 +149,7 @@ namespace Plugin.App.Wpf.ViewModels
                             DarkMode = DarkMode
                         });
                         _dialogService.ShowNotification("Настройка завершена успешно".ToUpper(), "Теперь вы можете использовать возможности системы лояльности SailPlay на iiko", "хорошо".ToUpper());
-                        Dispatcher.Invoke(() => ((Window)(HostScreen as AppRouterScreen).View).Close());
+                        Dispatcher.Invoke(() => (HostScreen as AppRouterScreen).View.Close());
                     }
                     catch (Exception ex)
                     {

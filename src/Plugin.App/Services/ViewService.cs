@@ -60,18 +60,16 @@ namespace Plugin.App.Services {
                 new NamedParameter("viewManager", viewManager));
         }
         public IRoutableViewModel NavigateToRegistrationDialog(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order, Action<Exception> onError) {
-            var type = PrimaryUserEditorMode.Registration;
             return _dialogService.Navigate<PrimaryUserEditorViewModel>(screen,
-                new NamedParameter("editorMode", type),
+                new NamedParameter("editorMode", PrimaryUserEditorMode.Registration),
                 new NamedParameter("viewManager", viewManager),
                 new NamedParameter("operationService", operationService),
                 new NamedParameter("order", order),
                 new NamedParameter("onError", onError));
         }
         public IRoutableViewModel NavigateToNewCardDialog(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order, Action<Exception> onError) {
-            var type = PrimaryUserEditorMode.NewCard;
             return _dialogService.Navigate<PrimaryUserEditorViewModel>(screen,
-                new NamedParameter("editorMode", type),
+                new NamedParameter("editorMode", PrimaryUserEditorMode.NewCard),
                 new NamedParameter("viewManager", viewManager),
                 new NamedParameter("operationService", operationService),
                 new NamedParameter("order", order),
